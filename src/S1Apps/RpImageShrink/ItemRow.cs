@@ -51,6 +51,7 @@ namespace RpImageShrink
 
         public void LoadBigImage()
         {
+            CheckOversized();
             using (Softone.XTable xt = Globals.X.GetSQLDataSet("SELECT SODATA FROM XTRDOCDATA WHERE LNUM=0 AND SOSOURCE=51 AND REFOBJID=:1",   new object[]{this.Mtrl }  ))
             {
                 if (xt[0, "SODATA"] != DBNull.Value)
@@ -130,6 +131,7 @@ namespace RpImageShrink
                             imgSource.DecodePixelHeight = height;
                             imgSource.DecodePixelWidth = width;
                             imgSource.EndInit();
+                            imgSource.Freeze();
                             this.ShrinkedImage = imgSource;
 
                         };

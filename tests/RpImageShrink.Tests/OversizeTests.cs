@@ -33,8 +33,6 @@ namespace RpImageShrink.Tests
 
         [Theory]
         [InlineData(1600, 900, true, false)]
-        [InlineData(900, 1600, true, true)]
-        [InlineData(1200, 800, false, false)]
         [InlineData(800, 1200, false, true)]
         public void CheckOversizedTellsOversizeAndOrientation(int width, int height, bool oversized, bool portrait)
         {

@@ -73,7 +73,7 @@ namespace RpImageShrink
                                     JOIN XTRDOCDATA XD ON M.MTRL = XD.REFOBJID AND M.SODTYPE = XD.SOSOURCE AND LNUM = 0
                                     LEFT OUTER JOIN xdoc D ON XD.XDOC = D.XDOC
                                     WHERE(XD.SODATA IS NOT NULL OR D.SODATA IS NOT NULL)
-                                    AND M.COMPANY=:1 
+                                    AND M.COMPANY=:1 AND M.SODTYPE=51
                                     ORDER BY DATALENGTH(COALESCE(D.SODATA, XD.SODATA)) DESC";
                 using (XTable xt = X.GetSQLDataSet(q,  new object[] { X.ConnectionInfo.CompanyId }))
                 {
@@ -218,6 +218,8 @@ namespace RpImageShrink
 
         private void bSelected_Click(object sender, RoutedEventArgs e)
         {
+            if (model.SelectedItem == null)
+                return;
             model.SelectedItem.CheckOversized();
             model.SelectedItem.ShrinkImage();
         }

@@ -56,9 +56,9 @@ namespace RpImageShrink
             {
                 if (xt[0, "SODATA"] != DBNull.Value)
                 {
-                    byte[] dtt = (byte[])xt[0, "SODATA"];
+                    byte[] imageData = (byte[])xt[0, "SODATA"];
 
-                    using (MemoryStream stream = new MemoryStream(dtt))
+                    using (MemoryStream stream = new MemoryStream(imageData))
                     {
                         BitmapImage imgSource = new BitmapImage();
                         imgSource.BeginInit();
@@ -69,7 +69,7 @@ namespace RpImageShrink
                         NotifyPropertyChanged("BigImage");
                     }
 
-                    using (MemoryStream stream = new MemoryStream(dtt))
+                    using (MemoryStream stream = new MemoryStream(imageData))
                     {
                         BitmapImage imgSource = new BitmapImage();
                         imgSource.BeginInit();

@@ -98,10 +98,10 @@ namespace RpImageShrink
                     {
                         if (xt1[0, "SODATA"] != DBNull.Value)
                         {
-                            byte[] re1 = (byte[])xt1[0, "SODATA"];
+                            byte[] imageData = (byte[])xt1[0, "SODATA"];
 
 
-                            using (MemoryStream stream = new MemoryStream(re1))
+                            using (MemoryStream stream = new MemoryStream(imageData))
                             {
                                 try
                                 {
@@ -121,7 +121,7 @@ namespace RpImageShrink
                             }
                             if (model.ShowPreviews)
                             {
-                                using (MemoryStream stream = new MemoryStream(re1))
+                                using (MemoryStream stream = new MemoryStream(imageData))
                                 {
                                     try
                                     {
@@ -231,12 +231,12 @@ namespace RpImageShrink
                 progressCurrent = 0;
                 progressMax = (int)model.Items.Count();
                 progressStatus = "Έναρξη σμίκρινσης εικόνων";
-                foreach (ItemRow i in model.Items)
+                foreach (ItemRow row in model.Items)
                 {
-                    i.CheckOversized();
-                    if (i.Isoversized)
+                    row.CheckOversized();
+                    if (row.Isoversized)
                     {
-                        i.ShrinkImage();
+                        row.ShrinkImage();
                     }
                     progressCurrent = progressCurrent + 1;
                 }

@@ -105,12 +105,12 @@ namespace RpImageShrink
                 if (Isportrait)
                 {
                     height = this.maxPixels;
-                    width = (int)(this.Width * ((float)MaxPixels / (float)this.Height));
+                    width = (int)(this.Width * ((float)MaxPixels / this.Height));
                 }
                 else
                 {
                     width = this.maxPixels;
-                    height = (int)(this.Height * ((float)MaxPixels / (float)this.Width));
+                    height = (int)(this.Height * ((float)MaxPixels / this.Width));
                 }
 
 
@@ -134,7 +134,7 @@ namespace RpImageShrink
                             imgSource.Freeze();
                             this.ShrinkedImage = imgSource;
 
-                        };
+                        }
 
                         JpegBitmapEncoder crunchedEncoder = new JpegBitmapEncoder();
                         crunchedEncoder.Frames.Add(BitmapFrame.Create(this.ShrinkedImage));

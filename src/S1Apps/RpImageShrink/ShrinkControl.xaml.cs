@@ -111,7 +111,6 @@ namespace RpImageShrink
                                     imgSource.EndInit();
                                     row.Height = imgSource.PixelHeight;
                                     row.Width = imgSource.PixelWidth;
-                                    imgSource = null;
 
                                 }
                                 catch (Exception ex)
@@ -229,7 +228,7 @@ namespace RpImageShrink
             try
             {
                 progressCurrent = 0;
-                progressMax = (int)model.Items.Count();
+                progressMax = model.Items.Count();
                 progressStatus = "Έναρξη σμίκρινσης εικόνων";
                 foreach (ItemRow row in model.Items)
                 {
